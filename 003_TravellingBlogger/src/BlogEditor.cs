@@ -398,7 +398,7 @@ namespace TravellingBlogger
                 {
                     // The data folder path is taken before the config is deleted, because it is
                     // derived from the config.
-                    string path = BlogManager.GetSpecialPath(_config, FolderType.Data);
+                    string path = BlogManager.GetSpecialPath(_config, FolderType.Home);
                     _config.Delete();
                     Directory.Delete(path, true);
                     // Set only after both deletes succeed; if either throws, the form stays open

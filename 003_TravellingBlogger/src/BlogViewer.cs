@@ -239,8 +239,8 @@ namespace TravellingBlogger
 			ctlFLPages.Engine = _engine;
 			ctlFLPosts.Engine = _engine;
 
-			ctlFLPages.Type = FolderType.Page;
-			ctlFLPosts.Type = FolderType.Post;
+			ctlFLPages.Type = FolderType.Pages;
+			ctlFLPosts.Type = FolderType.Posts;
 
 			ctlFLPosts.RefreshList();
 			// The page list is refreshed only when the engine supports pages. Otherwise it stays
@@ -256,6 +256,19 @@ namespace TravellingBlogger
 		public BlogViewer()
 		{
 			InitializeComponent();
+		}
+
+		/// <summary>
+		/// The window is kept and shown again, so closing it by hand only hides it.
+		/// </summary>
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			base.OnFormClosing(e);
+			if (e.CloseReason == CloseReason.UserClosing)
+			{
+				e.Cancel = true;
+				Hide();
+			}
 		}
 
 		protected override void OnResize(EventArgs e)
@@ -295,7 +308,7 @@ namespace TravellingBlogger
 		private void mnuNew_Click(object sender, EventArgs e)
 		{
 			// A new GUID file name gives each new post its own file in the posts folder.
-			string path = BlogManager.GetSpecialPath(_engine.Config, FolderType.Post) + "\\" + Guid.NewGuid().ToString() + ".xml";
+			string path = BlogManager.GetSpecialPath(_engine.Config, FolderType.Posts) + "\\" + Guid.NewGuid().ToString() + ".xml";
 			Post post = new Post(false);
 			post.IsNew = true;
 			ctlFLPosts.OpenPostWithPath(post, path);
@@ -303,7 +316,7 @@ namespace TravellingBlogger
 
 		private void mnuNewPage_Click(object sender, EventArgs e)
 		{
-			string path = BlogManager.GetSpecialPath(_engine.Config, FolderType.Page) + "\\" + Guid.NewGuid().ToString() + ".xml";
+			string path = BlogManager.GetSpecialPath(_engine.Config, FolderType.Pages) + "\\" + Guid.NewGuid().ToString() + ".xml";
 			Post post = new Post(true);
 			post.IsNew = true;
 			ctlFLPages.OpenPostWithPath(post, path);

@@ -41,13 +41,17 @@ namespace TravellingBlogger
 
         /// <summary>
         /// The license dialog is modal, so the folder check and list load wait until it is
-        /// dismissed.
+        /// dismissed; any end of it but Agree ends the process, since Application.Exit inside a
+        /// modal dialog ends only that dialog on some hosts.
         /// </summary>
         public Desktop()
 		{
 			License license = new License();
             InitializeComponent();
-            license.ShowDialog();
+            if (license.ShowDialog() != DialogResult.OK)
+            {
+                Environment.Exit(0);
+            }
             if (!BlogManager.CheckBlogFolder())
             {
                 MessageBox.Show("TBlog home folder could not be found or created. Application will now close.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);

@@ -86,6 +86,19 @@ namespace TravellingBlogger
 			Cursor.Current = Cursors.Default;
 		}
 
+		/// <summary>
+		/// The window is kept and shown again, so closing it by hand only hides it.
+		/// </summary>
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			base.OnFormClosing(e);
+			if (e.CloseReason == CloseReason.UserClosing)
+			{
+				e.Cancel = true;
+				Hide();
+			}
+		}
+
 		protected override void OnResize(EventArgs e)
 		{
 			base.OnResize (e);

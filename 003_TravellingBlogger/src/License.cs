@@ -77,6 +77,7 @@ namespace TravellingBlogger
 		}
 		void mnuAgree_Click(object sender, EventArgs e)
 		{
+			this.DialogResult = DialogResult.OK;
 			this.Close();
 		}
 		

@@ -90,8 +90,8 @@ namespace TravellingBlogger
         // Setting Post fills the controls right away, so Engine must be set first for the category
         // picker to receive it. A post that is not new is marked as edited as soon as it opens.
         _post = value;
-        if (_post.EditStatus != Post.EditStatusCodes.New) {
-          _post.EditStatus = Post.EditStatusCodes.Edited;
+        if (_post.EditStatus != Post.EditStatusCodes.None) {
+          _post.EditStatus = Post.EditStatusCodes.Draft;
         }
         LoadValues(); 
       }

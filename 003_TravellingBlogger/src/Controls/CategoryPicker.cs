@@ -170,8 +170,8 @@ namespace TravellingBlogger.Controls
 		}
 		/// <summary>
 		/// A name is rejected when it matches an existing one ignoring case and surrounding spaces.
-		/// A created category is added ticked, but it is not added to _catNames, so the same name
-		/// could be created twice.
+		/// A created category is added ticked and to _catNames, so the same name is not created
+		/// twice.
 		/// </summary>
 		void btnCreate_Click(object sender, EventArgs e)
 		{
@@ -187,6 +187,7 @@ namespace TravellingBlogger.Controls
 					cat.IsNew = true;
 					BlogManager.CreateCategory(_engine, cat);
 					txtCategoryName.Text = string.Empty;
+					_catNames.Add(newCat.ToLower());
 					ListViewItem item = new ListViewItem(newCat);
 					item.Checked = true;
 					ctlCategoryList.Items.Add(item);

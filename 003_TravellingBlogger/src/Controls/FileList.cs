@@ -196,7 +196,7 @@ namespace TravellingBlogger.Controls
                 // values not listed fall back to the default icon.
                 switch (p.EditStatus)
                 {
-					case Post.EditStatusCodes.PendingEdit:
+					case Post.EditStatusCodes.Draft:
                         item.ImageIndex = IMAGE_EDIT;
                         break;
 						
@@ -245,24 +245,24 @@ namespace TravellingBlogger.Controls
 					// Clicking the column already sorted on flips the direction; clicking another
 					// column switches the key and keeps the current direction.
 					case 0:
-						if (pc.SortType == PostComparer.SortTypes.Id)
+						if (pc.SortType == PostComparer.SortTypes.ID)
 							pc.Reverse = !pc.Reverse;
 						else
-							pc.SortType = PostComparer.SortTypes.Id;
+							pc.SortType = PostComparer.SortTypes.ID;
 						break;
 						
 					case 1:
-						if (pc.SortType == PostComparer.SortTypes.Title)
+						if (pc.SortType == PostComparer.SortTypes.Name)
 							pc.Reverse = !pc.Reverse;
 						else
-							pc.SortType = PostComparer.SortTypes.Title;
+							pc.SortType = PostComparer.SortTypes.Name;
 						break;
 						
 					case 2:
-						if (pc.SortType == PostComparer.SortTypes.Modified)
+						if (pc.SortType == PostComparer.SortTypes.Date)
 							pc.Reverse = !pc.Reverse;
 						else
-							pc.SortType = PostComparer.SortTypes.Modified;
+							pc.SortType = PostComparer.SortTypes.Date;
 						break;
 				}
 				foreach (Post post in _files.Values) {
@@ -307,7 +307,7 @@ namespace TravellingBlogger.Controls
                 
                 if (p.EditStatus == Post.EditStatusCodes.Deleted)
                 {
-                	p.EditStatus = Post.EditStatusCodes.PendingEdit;
+                	p.EditStatus = Post.EditStatusCodes.Draft;
                     // The literal indices here equal IMAGE_EDIT and IMAGE_DELETED and must stay in
                     // step with those constants.
                     ctlFileList.FocusedItem.ImageIndex = 2;
@@ -353,7 +353,7 @@ namespace TravellingBlogger.Controls
                 
                 if (p.EditStatus == Post.EditStatusCodes.Published)
                 {
-                	p.EditStatus = Post.EditStatusCodes.PendingEdit;
+                	p.EditStatus = Post.EditStatusCodes.Draft;
                     ctlFileList.FocusedItem.ImageIndex = 2;
                 }
                 else
@@ -379,8 +379,8 @@ namespace TravellingBlogger.Controls
 			mnuDelete.Text = (current.EditStatus == Post.EditStatusCodes.Deleted) ? "Undelete" : "Delete";
 			mnuDelete.Enabled = !current.IsNew;
 			mnuPublish.Enabled = (current.EditStatus != Post.EditStatusCodes.Deleted);
-			mnuPublish.Text = (current.EditStatus == Post.EditStatusCodes.PendingEdit ||
-				current.EditStatus == Post.EditStatusCodes.Unknown) ? "Publish" : "Revert to draft";
+			mnuPublish.Text = (current.EditStatus == Post.EditStatusCodes.Draft ||
+				current.EditStatus == Post.EditStatusCodes.None) ? "Publish" : "Revert to draft";
 			// Revert is only offered when a ".orig" copy exists beside the post file.
 			mnuRevert.Enabled = System.IO.File.Exists(current.FileName + ".orig");
 			mnuRefresh.Enabled = !current.IsNew;

@@ -205,7 +205,7 @@ namespace TravellingBlogger.Controls
 
                 try
                 {
-                    if (post.EditStatus == Post.EditStatusCodes.ModePublish || post.EditStatus == Post.EditStatusCodes.ModeSaveAsDraft)
+                    if (post.EditStatus == Post.EditStatusCodes.Published || post.EditStatus == Post.EditStatusCodes.Draft)
                     {
                         bool uploadedMedia = true;
                         deleteLocal = false;
@@ -222,14 +222,14 @@ namespace TravellingBlogger.Controls
                             {
                                 if (post.IsPage)
                                 {
-                                    // The flag is true only for drafts, so publish and draft share
-                                    // one call.
-                                    id = _engine.CreatePage(post, post.EditStatus == Post.EditStatusCodes.ModeSaveAsDraft);
+                                    // The flag is metaWeblog's publish: true only for a post marked
+                                    // Published, so publish and draft share one call.
+                                    id = _engine.CreatePage(post, post.EditStatus == Post.EditStatusCodes.Published);
                                     AddMessage(MessageType.Information, "Created page: " + post.Title);
                                 }
                                 else
                                 {
-                                    id = _engine.CreatePost(post, post.EditStatus == Post.EditStatusCodes.ModeSaveAsDraft);
+                                    id = _engine.CreatePost(post, post.EditStatus == Post.EditStatusCodes.Published);
                                     AddMessage(MessageType.Information, "Created post: " + post.Title);
                                 }
                             }
@@ -237,12 +237,12 @@ namespace TravellingBlogger.Controls
                             {
                                 if (post.IsPage)
                                 {
-                                    _engine.EditPage(post, post.EditStatus == Post.EditStatusCodes.ModeSaveAsDraft);
+                                    _engine.EditPage(post, post.EditStatus == Post.EditStatusCodes.Published);
                                     AddMessage(MessageType.Information, "Edited page: " + post.Title);
                                 }
                                 else
                                 {
-                                    _engine.EditPost(post, post.EditStatus == Post.EditStatusCodes.ModeSaveAsDraft);
+                                    _engine.EditPost(post, post.EditStatus == Post.EditStatusCodes.Published);
                                     AddMessage(MessageType.Information, "Edited post: " + post.Title);
                                 }
                             }
@@ -258,7 +258,7 @@ namespace TravellingBlogger.Controls
                             deleteLocal = true;
                         }
                     }
-                    else if (post.EditStatus == Post.EditStatusCodes.ModeDelete)
+                    else if (post.EditStatus == Post.EditStatusCodes.Deleted)
                     {
                         deleteLocal = false;
 
@@ -289,7 +289,7 @@ namespace TravellingBlogger.Controls
                         }
 
                         // Download the new version of the post so we have the latest version of the media tags.
-                        if (quick && post.EditStatus != Post.EditStatusCodes.ModeDelete)
+                        if (quick && post.EditStatus != Post.EditStatusCodes.Deleted)
                         {
                             Post newPost;
                             string newFileName;
