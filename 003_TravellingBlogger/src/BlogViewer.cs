@@ -290,15 +290,15 @@ namespace TravellingBlogger
 			{
 				ctlContainer.Top = 0;
 				ctlContainer.Left = 0;
-				ctlContainer.Width = this.Width;
+				ctlContainer.Width = this.ClientSize.Width;
 
 				if (ctlInputPanel.Enabled)
 				{
-					ctlContainer.Height = this.Height - ctlInputPanel.Bounds.Height;
+					ctlContainer.Height = this.ClientSize.Height - ctlInputPanel.Bounds.Height;
 				}
 				else
 				{
-					ctlContainer.Height = this.Height;
+					ctlContainer.Height = this.ClientSize.Height;
 				}
 			}
 			catch (ObjectDisposedException)

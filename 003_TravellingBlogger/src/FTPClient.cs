@@ -123,15 +123,15 @@ namespace TravellingBlogger
 			{
 				this.ctlContainer.Top = 0;
 				this.ctlContainer.Left = 0;
-				this.ctlContainer.Width = this.Width;
+				this.ctlContainer.Width = this.ClientSize.Width;
 
 				if (this.ctlInputPanel.Enabled)
 				{
-					this.ctlContainer.Height = this.Height - ctlInputPanel.Bounds.Height;
+					this.ctlContainer.Height = this.ClientSize.Height - ctlInputPanel.Bounds.Height;
 				}
 				else
 				{
-					this.ctlContainer.Height = this.Height;
+					this.ctlContainer.Height = this.ClientSize.Height;
 				}
 			}
 			catch (ObjectDisposedException)

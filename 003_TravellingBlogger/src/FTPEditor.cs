@@ -68,17 +68,17 @@ namespace TravellingBlogger
 			{
 				this.ctlContainer.Top = 0;
 				this.ctlContainer.Left = 0;
-				this.ctlContainer.Width = this.Width;
+				this.ctlContainer.Width = this.ClientSize.Width;
 
 				if (this.ctlInputPanel.Enabled)
 				{
 					// Example: a 268 pixel form with an 80 pixel keyboard leaves a 188 pixel
 					// container, which scrolls to reach the hidden fields.
-					this.ctlContainer.Height = this.Height - ctlInputPanel.Bounds.Height;
+					this.ctlContainer.Height = this.ClientSize.Height - ctlInputPanel.Bounds.Height;
 				}
 				else
 				{
-					this.ctlContainer.Height = this.Height;
+					this.ctlContainer.Height = this.ClientSize.Height;
 				}
 			}
 			catch (ObjectDisposedException)

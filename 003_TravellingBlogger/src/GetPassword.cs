@@ -147,14 +147,14 @@ namespace TravellingBlogger
 			{
 				this.ctlContainer.Top = 0;
 				this.ctlContainer.Left = 0;
-				this.ctlContainer.Width = this.Width;
+				this.ctlContainer.Width = this.ClientSize.Width;
 				if (this.ctlInputPanel.Enabled)
 				{
-					this.ctlContainer.Height = this.Height - this.ctlInputPanel.Bounds.Height;
+					this.ctlContainer.Height = this.ClientSize.Height - this.ctlInputPanel.Bounds.Height;
 				}
 				else
 				{
-					this.ctlContainer.Height = this.Height;
+					this.ctlContainer.Height = this.ClientSize.Height;
 				}
 			}
 			catch (ObjectDisposedException)

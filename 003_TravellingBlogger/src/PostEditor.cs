@@ -117,16 +117,16 @@ namespace TravellingBlogger
       try {
         ctlContainer.Top = 0;
         ctlContainer.Left = 0;
-        ctlContainer.Width = Width;
+        ctlContainer.Width = ClientSize.Width;
         if (ctlInputPanel.Enabled)
         {
           // Shrinks the container by the height of the soft input panel while it is shown, so it
           // does not cover the editors.
-          ctlContainer.Height = Height - ctlInputPanel.Bounds.Height;
+          ctlContainer.Height = ClientSize.Height - ctlInputPanel.Bounds.Height;
         }
         else
         {
-          ctlContainer.Height = Height;
+          ctlContainer.Height = ClientSize.Height;
         }
       } catch(ObjectDisposedException) {}
     }

@@ -38,7 +38,9 @@ namespace Microsoft.WindowsCE.Forms
         public DocumentList()
         {
             _list.Dock = DockStyle.Fill;
-            _list.View = View.List;
+            _list.View = View.Details;
+            _list.HeaderStyle = ColumnHeaderStyle.None;
+            _list.Columns.Add("Name", 400);
             _list.Activation = ItemActivation.OneClick;
             _list.ItemActivate += new EventHandler(List_ItemActivate);
             Controls.Add(_list);
