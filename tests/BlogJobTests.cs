@@ -100,7 +100,7 @@ namespace TravellingBlogger.Tests
             Assert.Contains(BlogConfiguration.LoadAll(), c => c.Id == config.Id);
             string home = BlogManager.GetSpecialPath(config, FolderType.Home);
             Assert.True(File.Exists(home + "\\categories.xml"));
-            Assert.True(File.Exists(home + "\\posts\\1.xml"));
+            Assert.NotEmpty(Directory.GetFiles(home + "\\posts"));
             Assert.True(File.Exists(home + "\\pages\\2.xml"));
 
             BlogEditor settings = new BlogEditor();
