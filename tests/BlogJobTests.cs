@@ -37,6 +37,13 @@ namespace TravellingBlogger.Tests
             return post;
         }
 
+        private static void QuickSync(IBlogAPI engine)
+        {
+            SyncManager sync = new SyncManager();
+            sync.Engine = engine;
+            sync.Synchronise(true);
+        }
+
         private static Post ServerPostTitled(IBlogAPI engine, string title)
         {
             return engine.GetAllPosts().First(p => p.Title == title);
@@ -168,9 +175,7 @@ namespace TravellingBlogger.Tests
             WriteLocalPost(engine, "Draft " + stamp, Post.EditStatusCodes.Draft);
             Post kept = WriteLocalPost(engine, "Untouched " + stamp, Post.EditStatusCodes.None);
 
-            SyncManager sync = new SyncManager();
-            sync.Engine = engine;
-            sync.Synchronise(true);
+            QuickSync(engine);
 
             Post published = ServerPostTitled(engine, "Published " + stamp);
             Assert.Equal("publish", ServerStatus(engine, published.PostId));
@@ -204,9 +209,7 @@ namespace TravellingBlogger.Tests
             string file = BlogManager.GetSpecialPath(engine.Config, FolderType.Posts) + "\\" + id + ".xml";
             Assert.Equal(Post.EditStatusCodes.Deleted, engine.LoadPostFromFile(file, false).EditStatus);
 
-            SyncManager sync = new SyncManager();
-            sync.Engine = engine;
-            sync.Synchronise(true);
+            QuickSync(engine);
             Assert.False(File.Exists(file));
             Assert.Equal("trash", ServerStatus(engine, id));
         }
@@ -224,9 +227,7 @@ namespace TravellingBlogger.Tests
             post.Excerpt = "{img:0}";
             engine.SavePostToFile(post, post.FileName);
 
-            SyncManager sync = new SyncManager();
-            sync.Engine = engine;
-            sync.Synchronise(true);
+            QuickSync(engine);
 
             Post sent = ServerPostTitled(engine, title);
             string url = Hosts.BlogHome + "wp-content/uploads/";
@@ -256,9 +257,7 @@ namespace TravellingBlogger.Tests
             Assert.Equal(new List<string> { name }, picker.Value);
             Assert.Single(BlogManager.LoadCategories(engine), c => c.IsNew);
 
-            SyncManager sync = new SyncManager();
-            sync.Engine = engine;
-            sync.Synchronise(true);
+            QuickSync(engine);
             Assert.Single(engine.GetAllCategories(), c => c.Name == name);
             Assert.DoesNotContain(BlogManager.LoadCategories(engine), c => c.IsNew);
         }
