@@ -56,20 +56,20 @@ namespace TravellingBlogger.API
                     break;
                 
                 case SortTypes.ID:
-                    // ID sorting requires Engine to be set. If ParseID returns something that is
-                    // not IComparable, x1 becomes null and CompareTo throws.
-                    x1 = _engine.ParseID(x.PostId) as IComparable;
-                    y1 = _engine.ParseID(y.PostId) as IComparable;
+                    // ID sorting requires Engine to be set. A new post has no id yet: it is left
+                    // null, which sorts below every id.
+                    x1 = String.IsNullOrEmpty(x.PostId) ? null : _engine.ParseID(x.PostId) as IComparable;
+                    y1 = String.IsNullOrEmpty(y.PostId) ? null : _engine.ParseID(y.PostId) as IComparable;
                     break;
                 
                 case SortTypes.Name:
-                    // A null Title would throw here.
+                    // A null Title sorts below every other.
                     x1 = x.Title;
                     y1 = y.Title;
                     break;
             }
 
-            result = x1.CompareTo(y1);
+            result = System.Collections.Comparer.Default.Compare(x1, y1);
             // don't return 0 for same items... it'll throw off the sorting. 
             if (result == 0)
                 result = -1; 
