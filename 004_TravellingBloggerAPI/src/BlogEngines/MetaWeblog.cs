@@ -177,6 +177,7 @@ namespace TravellingBlogger.API.BlogEngines
             // p.Struct set by GetPost, GetAllPosts or LoadPostFromFile, otherwise the merge has
             // nothing to read.
             XmlRPCStruct PostStruct = MergePost(p, p.Struct);
+            SetStatus(PostStruct, "post_status", publish);
 
             call.AddParamStruct(PostStruct);
             call.AddParam(new XmlRPCParam(XmlRPCParamType.Boolean, publish));
@@ -185,6 +186,18 @@ namespace TravellingBlogger.API.BlogEngines
             {
                 throw call.LastException;
             }
+        }
+
+        /// <summary>
+        /// The blog takes the struct's status member over the publish flag of an edit, so the
+        /// member, where the struct has it, is set to follow the flag.
+        /// </summary>
+        protected static void SetStatus(XmlRPCStruct s, string name, bool publish)
+        {
+            XmlNode member = s.Definition.SelectSingleNode("struct/member[name='" + name + "']");
+
+            if (member != null)
+                Utilities.SetMemberStringValue(member, publish ? "publish" : "draft");
         }
 
         public virtual void DeletePost(Post p)

@@ -160,6 +160,7 @@ namespace TravellingBlogger.API.BlogEngines
 
             // As with EditPost, p.Struct must already hold the struct that was fetched or loaded.
             XmlRPCStruct PostStruct = MergePost(p, p.Struct);
+            SetStatus(PostStruct, "page_status", publish);
 
             call.AddParamStruct(PostStruct);
             call.AddParam(new XmlRPCParam(XmlRPCParamType.Boolean, publish));
