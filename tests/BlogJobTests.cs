@@ -142,23 +142,24 @@ namespace TravellingBlogger.Tests
             WriteDownloadedPost(posts, "10", "Alpha", 2005);
             WriteDownloadedPost(posts, "3", "Gamma", 2001);
             WriteDownloadedPost(BlogManager.GetSpecialPath(config, FolderType.Pages), "7", "About", 2001);
+            WriteLocalPost(BlogManager.GetEngine(config), "New", Post.EditStatusCodes.None);
 
             BlogViewer viewer = new BlogViewer();
             viewer.Config = config;
             FileList list = Hosts.Field<FileList>(viewer, "ctlFLPosts");
             ListView view = Hosts.Field<ListView>(list, "ctlFileList");
             Func<string> titles = () => string.Join(",", view.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
-            Assert.Equal("Beta,Alpha,Gamma", titles());
+            Assert.Equal("New,Beta,Alpha,Gamma", titles());
             Assert.Equal("About", Hosts.Field<ListView>(Hosts.Field<FileList>(viewer, "ctlFLPages"), "ctlFileList").Items[0].SubItems[1].Text);
 
             Hosts.Call(list, "ctlFileList_ColumnClick", null, new ColumnClickEventArgs(1));
-            Assert.Equal("Gamma,Beta,Alpha", titles());
+            Assert.Equal("New,Gamma,Beta,Alpha", titles());
             Hosts.Call(list, "ctlFileList_ColumnClick", null, new ColumnClickEventArgs(1));
-            Assert.Equal("Alpha,Beta,Gamma", titles());
+            Assert.Equal("Alpha,Beta,Gamma,New", titles());
             Hosts.Call(list, "ctlFileList_ColumnClick", null, new ColumnClickEventArgs(0));
-            Assert.Equal("Beta,Gamma,Alpha", titles());
+            Assert.Equal("New,Beta,Gamma,Alpha", titles());
             Hosts.Call(list, "ctlFileList_ColumnClick", null, new ColumnClickEventArgs(2));
-            Assert.Equal("Gamma,Alpha,Beta", titles());
+            Assert.Equal("Gamma,Alpha,Beta,New", titles());
 
             viewer.Show();
             viewer.Close();
@@ -174,8 +175,28 @@ namespace TravellingBlogger.Tests
             Post sent = WriteLocalPost(engine, "Published " + stamp, Post.EditStatusCodes.Published);
             WriteLocalPost(engine, "Draft " + stamp, Post.EditStatusCodes.Draft);
             Post kept = WriteLocalPost(engine, "Untouched " + stamp, Post.EditStatusCodes.None);
+            Post draft = new Post(false);
+            draft.Title = "Was draft " + stamp;
+            string draftId = engine.CreatePost(draft, false);
+            Post page = new Post(true);
+            page.Title = "Was published " + stamp;
+            string pageId = engine.CreatePage(page, true);
+            BlogManager.DownloadBlog(engine);
+            string draftFile = BlogManager.GetSpecialPath(engine.Config, FolderType.Posts) + "\\" + draftId + ".xml";
+            string pageFile = BlogManager.GetSpecialPath(engine.Config, FolderType.Pages) + "\\" + pageId + ".xml";
+            draft = engine.LoadPostFromFile(draftFile, false);
+            draft.EditStatus = Post.EditStatusCodes.Published;
+            engine.SavePostToFile(draft, draftFile);
+            page = engine.LoadPostFromFile(pageFile, true);
+            page.EditStatus = Post.EditStatusCodes.Draft;
+            engine.SavePostToFile(page, pageFile);
 
             QuickSync(engine);
+
+            Assert.Equal("publish", ServerStatus(engine, draftId));
+            Assert.Equal("draft", engine.GetPage(pageId).Status);
+            Assert.True(File.Exists(draftFile));
+            Assert.True(File.Exists(pageFile));
 
             Post published = ServerPostTitled(engine, "Published " + stamp);
             Assert.Equal("publish", ServerStatus(engine, published.PostId));

@@ -307,7 +307,7 @@ namespace TravellingBlogger.API
             comp.Engine = engine;
             files = new SortedList<Post, Post>(comp);
             // Files ending in ".orig" are skipped. Each loaded post keeps the path it came from in
-            // FileName.
+            // FileName, named as the program names its files: the folder, "\" and the file name.
             foreach (string file in Directory.GetFiles(path))
             {
                 if (!file.EndsWith(".orig"))
@@ -315,7 +315,7 @@ namespace TravellingBlogger.API
                     Post post; 
 
                     post = engine.LoadPostFromFile(file, loadPages);
-                    post.FileName = file; 
+                    post.FileName = path + @"\" + Path.GetFileName(file);
                     // Post is both key and value. The comparer never returns 0, so the same post
                     // can be added twice.
                     files.Add(post, post);
