@@ -231,7 +231,7 @@ namespace TravellingBlogger
             // 
             this.btnDiscover.Location = new System.Drawing.Point(153, 204);
             this.btnDiscover.Name = "btnDiscover";
-            this.btnDiscover.Size = new System.Drawing.Size(72, 21);
+            this.btnDiscover.Size = new System.Drawing.Size(72, 22);
             this.btnDiscover.TabIndex = 19;
             this.btnDiscover.Text = "Discover";
             this.btnDiscover.Click += new System.EventHandler(this.btnDiscover_Click);

@@ -99,7 +99,7 @@ namespace TravellingBlogger.Controls
 			// 
 			this.btnCreate.Location = new Point(156, 32);
 			this.btnCreate.Name = "btnCreate";
-			this.btnCreate.Size = new Size(72, 20);
+			this.btnCreate.Size = new Size(72, 22);
 			this.btnCreate.TabIndex = 2;
 			this.btnCreate.Text = "Create";
 			this.btnCreate.Click += new EventHandler(this.btnCreate_Click);

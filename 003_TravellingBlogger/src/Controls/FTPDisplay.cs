@@ -182,7 +182,7 @@ namespace TravellingBlogger.Controls
 			this.btnCancel.BackColor = System.Drawing.Color.Red;
 			this.btnCancel.Location = new System.Drawing.Point(151, 3);
 			this.btnCancel.Name = "btnCancel";
-			this.btnCancel.Size = new System.Drawing.Size(54, 20);
+			this.btnCancel.Size = new System.Drawing.Size(54, 22);
 			this.btnCancel.TabIndex = 2;
 			this.btnCancel.Text = "Cancel";
 			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
