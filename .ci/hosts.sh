@@ -30,6 +30,9 @@ define('DB_PASSWORD', '');
 define('DB_HOST', 'localhost');
 define('WP_CONTENT_DIR', '/var/lib/wordpress/wp-content');
 PHP
+    # php -S serves /usr/share/wordpress; WordPress keeps uploads under WP_CONTENT_DIR.
+    mkdir -p /var/lib/wordpress/wp-content/uploads
+    ln -sfn /var/lib/wordpress/wp-content/uploads /usr/share/wordpress/wp-content/uploads
     (php -S 127.0.0.1:8080 -t /usr/share/wordpress >/tmp/tb-php.log 2>&1 &)
     wait_for up 8080
     if ! curl -s http://127.0.0.1:8080/wp-login.php | grep -q user_login; then
