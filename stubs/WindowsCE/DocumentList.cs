@@ -2,7 +2,9 @@
 // library, not served by any registry). It lists the sub-folders and files of SelectedDirectory,
 // which is a folder under the Personal folder ("" for Personal itself) or a full path. Opening a
 // folder, or ".." above it, makes it the SelectedDirectory and raises SelectedDirectoryChanged;
-// opening a file raises DocumentActivated with its full path.
+// opening a file raises DocumentActivated with its full path. The folder is listed when the control
+// is created, when SelectedDirectory is set, and again whenever it becomes visible or is enabled, so
+// it shows the folder's current files as the device's list does.
 using System;
 using System.IO;
 using System.Windows.Forms;
@@ -113,6 +115,18 @@ namespace Microsoft.WindowsCE.Forms
         {
             base.OnEnabledChanged(e);
             if (Enabled)
+            {
+                Fill();
+            }
+        }
+
+        /// <summary>
+        /// Lists the folder again whenever the control is shown, as when the FTP client opens.
+        /// </summary>
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (Visible)
             {
                 Fill();
             }
