@@ -2,9 +2,9 @@
 // library, not served by any registry). It lists the sub-folders and files of SelectedDirectory,
 // which is a folder under the Personal folder ("" for Personal itself) or a full path. Opening a
 // folder, or ".." above it, makes it the SelectedDirectory and raises SelectedDirectoryChanged;
-// opening a file raises DocumentActivated with its full path. The folder is listed when the control
-// is created, when SelectedDirectory is set, and again whenever it becomes visible or is enabled, so
-// it shows the folder's current files as the device's list does.
+// opening a file raises DocumentActivated with its full path. The folder is listed when
+// SelectedDirectory is set, and again whenever the control becomes visible or is enabled, so it
+// shows the folder's current files as the device's list does.
 using System;
 using System.IO;
 using System.Windows.Forms;
@@ -46,7 +46,6 @@ namespace Microsoft.WindowsCE.Forms
             _list.Activation = ItemActivation.OneClick;
             _list.ItemActivate += new EventHandler(List_ItemActivate);
             Controls.Add(_list);
-            Fill();
         }
 
         public string SelectedDirectory
