@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -32,6 +33,7 @@ namespace TravellingBlogger.Tests
                     new object[] { blogCopy.Id, blogCopy.Name, blogCopy.UserName, blogCopy.RemoteHost, blogCopy.Timeout, blogCopy.SavePassword,
                         blogCopy.RPCUrl, blogCopy.Engine, blogCopy.BlogID, blogCopy.IsNew });
                 Assert.Equal(save ? "tbpass" : "", blogCopy.Password);
+                Assert.DoesNotContain("password=\"tbpass\"", blog.Serialize());
 
                 FTPConfiguration ftp = Hosts.Ftp();
                 ftp.SavePassword = save;
@@ -42,6 +44,7 @@ namespace TravellingBlogger.Tests
                     new object[] { ftpCopy.Id, ftpCopy.Name, ftpCopy.UserName, ftpCopy.RemoteHost, ftpCopy.StartDirectory, ftpCopy.Timeout,
                         ftpCopy.SavePassword, ftpCopy.Passive, ftpCopy.Port, ftpCopy.IsNew });
                 Assert.Equal(save ? "tbftp" : "", ftpCopy.Password);
+                Assert.DoesNotContain("password=\"tbftp\"", ftp.Serialize());
             }
         }
 
@@ -132,17 +135,37 @@ namespace TravellingBlogger.Tests
             return "<member><name>" + name + "</name><value><string>" + value + "</string></value></member>";
         }
 
+        /// <summary>
+        /// Runs an action under a culture that writes times as 10.00.00 and decimals as 1,5.
+        /// </summary>
+        private static void UnderCommaCulture(Action action)
+        {
+            CultureInfo before = Thread.CurrentThread.CurrentCulture;
+            CultureInfo culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.DateTimeFormat.TimeSeparator = ".";
+            culture.NumberFormat.NumberDecimalSeparator = ",";
+            Thread.CurrentThread.CurrentCulture = culture;
+            try { action(); } finally { Thread.CurrentThread.CurrentCulture = before; }
+        }
+
         [Fact]
         public void MergeKeepsUnknownMembersAndAddsLocalMembersOnce()
         {
             MetaWeblog engine = new WordPress();
-            Post post = Parse(engine, Member("postid", "12") + Member("title", "Old") + Member("custom_field", "kept"));
+            Post post = Parse(engine, Member("postid", "12") + Member("title", "Old") +
+                "<member><name>categories</name><value><array><data><value><string>Old</string></value></data></array></value></member>" +
+                Member("mt_excerpt", "old") + Member("dateCreated", "20100305T14:07:09") + Member("custom_field", "kept"));
             post.Title = "New";
+            post.Excerpt = "new";
+            post.Categories = new List<string> { "Trips" };
             post.EditStatus = Post.EditStatusCodes.Published;
             engine.MergePost(post, post.Struct);
-            engine.MergePost(post, post.Struct);
+            UnderCommaCulture(() => engine.MergePost(post, post.Struct));
             XmlDocument merged = post.Struct.Definition;
             Assert.Equal("New", merged.SelectSingleNode("struct/member[name='title']/value").InnerText);
+            Assert.Equal("new", merged.SelectSingleNode("struct/member[name='mt_excerpt']/value").InnerText);
+            Assert.Equal("20100305T14:07:09", merged.SelectSingleNode("struct/member[name='dateCreated']/value").InnerText);
+            Assert.Equal(new List<string> { "Trips" }, Utilities.GetStringArrayFromMember(merged.SelectSingleNode("struct/member[name='categories']")));
             Assert.Equal("kept", merged.SelectSingleNode("struct/member[name='custom_field']/value").InnerText);
             Assert.Equal(1, merged.SelectNodes("struct/member[name='tb_editstatus']").Count);
             Assert.Equal(1, merged.SelectNodes("struct/member[name='tb_isnew']").Count);
@@ -151,6 +174,23 @@ namespace TravellingBlogger.Tests
             engine.SavePostToFile(post, file);
             Post loaded = engine.LoadPostFromFile(file, false);
             Assert.Equal(new object[] { "12", "New", Post.EditStatusCodes.Published }, new object[] { loaded.PostId, loaded.Title, loaded.EditStatus });
+        }
+
+        [Fact]
+        public void RequestsWriteArraysNestedStructsAndDoublesAsXmlRpcReadsThem()
+        {
+            XmlRPC rpc = new XmlRPC("test.call");
+            rpc.AddParamArray(new List<XmlRPCParam> { new XmlRPCParam(XmlRPCParamType.String, "a"), new XmlRPCParam(XmlRPCParamType.Integer, 2) });
+            XmlRPCStruct inner = new XmlRPCStruct();
+            UnderCommaCulture(() => inner.AddMember("rate", new XmlRPCParam(XmlRPCParamType.Double, 1.5)));
+            XmlRPCStruct outer = new XmlRPCStruct();
+            outer.AddMemberStruct("inner", inner);
+            rpc.AddParamStruct(outer);
+            UnderCommaCulture(() => rpc.AddParam(new XmlRPCParam(XmlRPCParamType.Double, 2.5)));
+            XmlDocument request = Hosts.Field<XmlDocument>(rpc, "_request");
+            Assert.Equal("a2", string.Concat(request.SelectNodes("/methodCall/params/param[1]/value/array/data/value").Cast<XmlNode>().Select(v => v.InnerText)));
+            Assert.Equal("1.5", request.SelectSingleNode("/methodCall/params/param[2]/value/struct/member[name='inner']/value/struct/member[name='rate']/value/double").InnerText);
+            Assert.Equal("2.5", request.SelectSingleNode("/methodCall/params/param[3]/value/double").InnerText);
         }
 
         [Fact]

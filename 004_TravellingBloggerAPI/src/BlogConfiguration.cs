@@ -167,6 +167,7 @@ namespace TravellingBlogger.API
                             MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                     }
                 }
+                key.Close();
             }
             return configs;
         }
@@ -177,10 +178,12 @@ namespace TravellingBlogger.API
         /// </summary>
         public void Delete()
         {
-            RegistryKey key = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH, true);
-            if (key != null)
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH, true))
             {
-                key.DeleteValue(_id.ToString());
+                if (key != null)
+                {
+                    key.DeleteValue(_id.ToString());
+                }
             }
         }
 
@@ -204,9 +207,9 @@ namespace TravellingBlogger.API
             AddAttribute(doc, doc.DocumentElement, "name", _name);
             AddAttribute(doc, doc.DocumentElement, "username", _userName);
             // Without SavePassword the stored password is empty, so a reloaded configuration has
-            // an empty Password.
+            // an empty Password. A saved password is stored encrypted for the current user.
             AddAttribute(doc, doc.DocumentElement, "password", 
-                _savePassword ? _password : string.Empty);
+                _savePassword ? Utilities.ProtectPassword(_password) : string.Empty);
             AddAttribute(doc, doc.DocumentElement, "remotehost", _remoteHost);
             AddAttribute(doc, doc.DocumentElement, "timeout", _timeout.ToString());
             // Lower-cased because Deserialize accepts exactly "true" and reads anything else,
@@ -231,7 +234,7 @@ namespace TravellingBlogger.API
             _id = new Guid(doc.DocumentElement.Attributes["id"].Value);
             _name = doc.DocumentElement.Attributes["name"].Value;
             _userName = doc.DocumentElement.Attributes["username"].Value;
-            _password = doc.DocumentElement.Attributes["password"].Value;
+            _password = Utilities.UnprotectPassword(doc.DocumentElement.Attributes["password"].Value);
             _remoteHost = doc.DocumentElement.Attributes["remotehost"].Value;
             _timeout = int.Parse(doc.DocumentElement.Attributes["timeout"].Value);
             _savePassword = doc.DocumentElement.Attributes["savepassword"].Value == "true";
@@ -250,7 +253,10 @@ namespace TravellingBlogger.API
             }
             // The value name is the Id, so saving again replaces the earlier entry rather than
             // adding one.
-            key.SetValue(_id.ToString(), Serialize());
+            using (key)
+            {
+                key.SetValue(_id.ToString(), Serialize());
+            }
             _isNew = false;
         }
 

@@ -133,6 +133,7 @@ namespace TravellingBlogger.API
 						System.Windows.Forms.MessageBox.Show("Could not load a configuration from the registry: " + Utilities.FormatMessage(ex), "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning, System.Windows.Forms.MessageBoxDefaultButton.Button1);
 					}
 				}
+				r.Close();
 			}
 
 			return configs;
@@ -143,9 +144,11 @@ namespace TravellingBlogger.API
 		/// </summary>
 		public void Delete()
 		{
-			RegistryKey r = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH, true);
-			if (r != null)
-				r.DeleteValue(_id.ToString());
+			using (RegistryKey r = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH, true))
+			{
+				if (r != null)
+					r.DeleteValue(_id.ToString());
+			}
 		}
 
 		private void AddAttribute(XmlDocument doc, XmlNode node, string name, string value)
@@ -156,8 +159,8 @@ namespace TravellingBlogger.API
 		}
 
 		/// <summary>
-		/// The password is written only when SavePassword is set. Otherwise an empty password is
-		/// stored.
+		/// The password is written only when SavePassword is set, encrypted for the current user.
+		/// Otherwise an empty password is stored.
 		/// </summary>
 		public string Serialize()
 		{
@@ -167,7 +170,7 @@ namespace TravellingBlogger.API
 			AddAttribute(doc, doc.DocumentElement, "id", Id.ToString());
 			AddAttribute(doc, doc.DocumentElement, "name", _name);
 			AddAttribute(doc, doc.DocumentElement, "username", _userName);
-			AddAttribute(doc, doc.DocumentElement, "password", (_savePassword) ?  _password : string.Empty);
+			AddAttribute(doc, doc.DocumentElement, "password", (_savePassword) ?  Utilities.ProtectPassword(_password) : string.Empty);
 			AddAttribute(doc, doc.DocumentElement, "remotehost", _remoteHost);
 			AddAttribute(doc, doc.DocumentElement, "startdirectory", _startDirectory);
 			AddAttribute(doc, doc.DocumentElement, "timeout", _timeout.ToString());
@@ -194,7 +197,7 @@ namespace TravellingBlogger.API
 			_id = new Guid(doc.DocumentElement.Attributes["id"].Value);
 			_name = doc.DocumentElement.Attributes["name"].Value;
 			_userName = doc.DocumentElement.Attributes["username"].Value;
-			_password = doc.DocumentElement.Attributes["password"].Value;
+			_password = Utilities.UnprotectPassword(doc.DocumentElement.Attributes["password"].Value);
 			_remoteHost = doc.DocumentElement.Attributes["remotehost"].Value;
 			_startDirectory = doc.DocumentElement.Attributes["startdirectory"].Value;
 			_timeout = int.Parse(doc.DocumentElement.Attributes["timeout"].Value);
@@ -212,7 +215,10 @@ namespace TravellingBlogger.API
 			if (r == null)
 				r = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(REGISTRY_PATH);
 
-			r.SetValue(_id.ToString(), Serialize());
+			using (r)
+			{
+				r.SetValue(_id.ToString(), Serialize());
+			}
 			_isNew = false;
 		}
 	}

@@ -36,6 +36,36 @@ namespace TravellingBlogger.API
             }
         }
 
+        /// <summary>
+        /// Encrypts a password for the current user only (DPAPI), as Base64 text for the settings.
+        /// </summary>
+        public static string ProtectPassword(string password)
+        {
+            if (string.IsNullOrEmpty(password))
+            {
+                return string.Empty;
+            }
+            return Convert.ToBase64String(System.Security.Cryptography.ProtectedData.Protect(
+                Encoding.UTF8.GetBytes(password), null, System.Security.Cryptography.DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// Reverses ProtectPassword. A value that does not decrypt, as a password saved before
+        /// passwords were encrypted, is returned as it is.
+        /// </summary>
+        public static string UnprotectPassword(string stored)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(System.Security.Cryptography.ProtectedData.Unprotect(
+                    Convert.FromBase64String(stored), null, System.Security.Cryptography.DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return stored;
+            }
+        }
+
         public static string Base64Decode(string data)
         {
             try
@@ -126,16 +156,16 @@ namespace TravellingBlogger.API
         public static DateTime ParseISODate(string date)
         {
             // Accepts "yyyyMMddTHH:mm:ss" with an optional trailing Z, which is dropped rather
-            // than converted, so the result has Kind Unspecified. The null provider means the
-            // current culture.
-            return DateTime.ParseExact(date.TrimEnd('Z'), "yyyyMMddTHH:mm:ss", null);
+            // than converted, so the result has Kind Unspecified. The invariant culture keeps ':'
+            // the time separator whatever the user's culture.
+            return DateTime.ParseExact(date.TrimEnd('Z'), "yyyyMMddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public static string ToISODate(DateTime date)
         {
-            // In a custom format ':' is the current culture's time separator, so this output and
-            // ParseISODate agree only under the same culture.
-            return date.ToString("yyyyMMddTHH:mm:ss");
+            // In a custom format ':' is the culture's time separator, so the invariant culture is
+            // used, as in ParseISODate.
+            return date.ToString("yyyyMMddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -146,13 +176,17 @@ namespace TravellingBlogger.API
         public static string GetMimeType(string ext)
         {
             string e = ext.ToLower();
-            RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"MIME\Database\Content Type");
-            foreach (string subKey in key.GetSubKeyNames())
+            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"MIME\Database\Content Type"))
             {
-                RegistryKey sub = key.OpenSubKey(subKey);
-                if (e.Equals(sub.GetValue("Extension")))
+                foreach (string subKey in key.GetSubKeyNames())
                 {
-                    return subKey;
+                    using (RegistryKey sub = key.OpenSubKey(subKey))
+                    {
+                        if (e.Equals(sub.GetValue("Extension")))
+                        {
+                            return subKey;
+                        }
+                    }
                 }
             }
             return string.Empty;

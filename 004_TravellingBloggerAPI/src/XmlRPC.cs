@@ -63,9 +63,8 @@ namespace TravellingBlogger.API
 					break;
 
 				case XmlRPCParamType.Double:
-					// ToString() uses the current culture, so a comma-decimal locale writes 1,5
-					// instead of 1.5.
-					Utilities.AddNode(_request, v, "double", def.Value.ToString()); 
+					// Written in the invariant culture, so a comma-decimal locale still writes 1.5.
+					Utilities.AddNode(_request, v, "double", Convert.ToString(def.Value, System.Globalization.CultureInfo.InvariantCulture)); 
 					break;
 
 				case XmlRPCParamType.Integer:
@@ -93,21 +92,21 @@ namespace TravellingBlogger.API
 		}
 
 		/// <summary>
-		/// Every item goes into one nested element, in list order. An empty list still writes the
-		/// nesting.
+		/// Every item gets its own value element under data, in list order. An empty list still
+		/// writes the nesting.
 		/// </summary>
 		public XmlElement AddParamArray(List<XmlRPCParam> def)
 		{
 			XmlElement p;
 
 			// 		<param>
-			//			<array>
-			//				<data>
-			//					<value>
-			//						<param>
-			p = Utilities.AddNode(_request, Utilities.AddNode(_request, Utilities.AddNode(_request, Utilities.AddNode(_request, Utilities.AddNode(_request, _params, "param"), "array"), "data"), "value"), "param");
+			//			<value>
+			//				<array>
+			//					<data>
+			p = Utilities.AddNode(_request, _params, "param");
+			XmlElement data = Utilities.AddNode(_request, Utilities.AddNode(_request, Utilities.AddNode(_request, p, "value"), "array"), "data");
 			foreach (XmlRPCParam item in def)
-				AddParamValue(p, item);
+				AddParamValue(data, item);
 			return p;
 		}
 

@@ -49,7 +49,7 @@ namespace TravellingBlogger.API
                     Utilities.AddNode(_definition, value, "dateTime.iso8601", Utilities.ToISODate((DateTime)def.Value));
                     break;
                 case XmlRPCParamType.Double:
-                    Utilities.AddNode(_definition, value, "double", def.Value.ToString());
+                    Utilities.AddNode(_definition, value, "double", Convert.ToString(def.Value, System.Globalization.CultureInfo.InvariantCulture));
                     break;
                 case XmlRPCParamType.Integer:
                     Utilities.AddNode(_definition, value, "int", def.Value.ToString());
@@ -93,7 +93,7 @@ namespace TravellingBlogger.API
             XmlElement member = Utilities.AddNode(_definition, Members, "member");
             Utilities.AddNode(_definition, member, "name", name);
             XmlElement value = Utilities.AddNode(_definition, member, "value");
-            value.AppendChild(_definition.ImportNode(s.Definition, true));
+            value.AppendChild(_definition.ImportNode(s.Definition.DocumentElement, true));
             return member;
         }
 

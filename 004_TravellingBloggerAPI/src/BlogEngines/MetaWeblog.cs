@@ -467,11 +467,12 @@ namespace TravellingBlogger.API.BlogEngines
                     case "tb_editstatus": Utilities.SetMemberStringValue(n, p.EditStatus.ToString()); milled = true; break;
                     case "tb_mediafiles": Utilities.SetMemberStringValue(n, p.MediaFiles); mediaed = true; break;
                     case "categories":
-                        // The categories array is built in the scratch struct ns, then imported
-                        // into s's document, because a node from another document cannot be
-                        // inserted directly.
-                        System.Xml.XmlNode arrayNode = s.Definition.ImportNode(ns.AddMemberArray("categories", cats), true);
-                        n.ParentNode.ReplaceChild(arrayNode, n);
+                        // The categories array is built in the scratch struct ns, then its value
+                        // is imported into s's document, because a node from another document
+                        // cannot be inserted directly. Only the value is replaced, so the member
+                        // stays in the list being read and the members after it are merged too.
+                        System.Xml.XmlNode arrayNode = s.Definition.ImportNode(ns.AddMemberArray("categories", cats).SelectSingleNode("value"), true);
+                        n.ReplaceChild(arrayNode, n.SelectSingleNode("value"));
                         break;
                     case "dateCreated": Utilities.SetMemberStringValue(n, Utilities.ToISODate(p.DateCreated)); break;
                     case "description": Utilities.SetMemberStringValue(n, p.Description); break;
