@@ -98,6 +98,17 @@ namespace TravellingBlogger.Tests
             }
             Assert.False(editor.IsDisposed);
 
+            BlogConfiguration unreachable = Hosts.Blog();
+            unreachable.RPCUrl = "http://127.0.0.1:1/xmlrpc.php";
+            editor.Config = unreachable;
+            using (Dialogs dialogs = new Dialogs("Yes", "OK"))
+            {
+                editor.Close();
+                Assert.Equal(new[] { "Synchronise", "Error" }, dialogs.Captions);
+            }
+            Assert.False(editor.IsDisposed);
+            unreachable.Delete();
+
             BlogConfiguration config = Hosts.Blog();
             editor.Config = config;
             using (new Dialogs("Yes"))
@@ -138,6 +149,8 @@ namespace TravellingBlogger.Tests
             BlogConfiguration config = Hosts.Blog();
             BlogManager.CheckIndividualBlogFolder(config);
             string posts = BlogManager.GetSpecialPath(config, FolderType.Posts);
+            WriteDownloadedPost(posts, "2", "Original", 2010);
+            File.Copy(posts + "\\2.xml", posts + "\\2.xml.orig");
             WriteDownloadedPost(posts, "2", "Beta", 2010);
             WriteDownloadedPost(posts, "10", "Alpha", 2005);
             WriteDownloadedPost(posts, "3", "Gamma", 2001);
@@ -165,6 +178,30 @@ namespace TravellingBlogger.Tests
             viewer.Close();
             Assert.False(viewer.IsDisposed);
             viewer.Show();
+
+            FileList pages = Hosts.Field<FileList>(viewer, "ctlFLPages");
+            Hosts.Call(pages, "mnuPosts_Popup", null, EventArgs.Empty);
+            Assert.False(Hosts.Field<MenuItem>(pages, "mnuEdit").Enabled);
+            Func<string, ListViewItem> item = id => view.Items.Cast<ListViewItem>().First(i => i.Text == id);
+            view.FocusedItem = item("2");
+            using (new Dialogs("Yes"))
+            {
+                Hosts.Call(list, "mnuRevert_Click", null, EventArgs.Empty);
+            }
+            view.FocusedItem = item("2");
+            using (new Dialogs("Yes"))
+            {
+                Hosts.Call(list, "mnuPublish_Click", null, EventArgs.Empty);
+            }
+            Post reverted = BlogManager.GetEngine(config).LoadPostFromFile(posts + "\\2.xml", false);
+            Assert.Equal(new object[] { "Original", Post.EditStatusCodes.Published }, new object[] { reverted.Title, reverted.EditStatus });
+            view.FocusedItem = item("3");
+            using (new Dialogs("Yes"))
+            {
+                Hosts.Call(list, "mnuDeleteLocal_Click", null, EventArgs.Empty);
+            }
+            Hosts.Call(list, "ctlFileList_ColumnClick", null, new ColumnClickEventArgs(1));
+            Assert.DoesNotContain("Gamma", titles());
         }
 
         [Fact]

@@ -22,6 +22,7 @@ namespace TravellingBlogger.Tests
             editor.Show();
             editor.Close();
             FTPManager manager = new FTPManager();
+            Hosts.Call(manager, "mnuEditConfig_Click", null, EventArgs.Empty);
             ListView sites = Hosts.Field<ListView>(manager, "ctlFTPList");
             Assert.Contains(sites.Items.Cast<ListViewItem>(), i => i.Text == config.Name && i.SubItems[1].Text == "127.0.0.1");
 
@@ -47,6 +48,8 @@ namespace TravellingBlogger.Tests
             ListView remote = Hosts.Field<ListView>(display, "ctlFileList");
             Func<string> names = () => string.Join(",", remote.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(n => n));
             Func<string, ListViewItem> item = name => remote.Items.Cast<ListViewItem>().First(i => i.Text == name);
+            Hosts.Call(display, "ctlFileMenu_Popup", null, EventArgs.Empty);
+            Assert.False(Hosts.Field<MenuItem>(display, "mnuDownload").Enabled);
 
             using (new Dialogs("=" + folder, "OK"))
             {

@@ -445,9 +445,13 @@ namespace TravellingBlogger
                         }
                         Cursor.Current = Cursors.Default;
                     }
-                    // Calling Close from inside Closing only asks again to close, and the form
-                    // does not close a second time.
-                    Close();
+                    // Close is called only when the sync did not cancel the close; the flag
+                    // keeps it from validating, saving and offering a sync a second time.
+                    if (!e.Cancel)
+                    {
+                        _ignoreSave = true;
+                        Close();
+                    }
                 }
                 catch (Exception ex)
                 {

@@ -135,9 +135,8 @@ namespace TravellingBlogger
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            // The column is sized from the width before it is updated below, so it follows the
-            // list's previous width.
-            ctlBlogList.Columns[0].Width = ctlBlogList.Width - 2;
+            // The column is sized from the container, the width the list is given below.
+            ctlBlogList.Columns[0].Width = ctlContainer.Width - 2;
             ctlBlogList.Width = ctlContainer.Width;
             ctlBlogList.Height = ctlContainer.Height - ctlHeader.Height;
             DoSize();

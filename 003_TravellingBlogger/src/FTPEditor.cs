@@ -213,7 +213,9 @@ namespace TravellingBlogger
 				{
 					this.SaveValues();
 					this._config.SaveToRegistry();
-					// Close is called again from inside Closing, after the settings are saved.
+					// Close is called again from inside Closing, after the settings are saved;
+					// the flag keeps it from validating and saving a second time.
+					this._ignoreSave = true;
 					this.Close();
 				}
 				catch (Exception ex)

@@ -203,6 +203,9 @@ namespace TravellingBlogger
 
 		private void mnuEditConfig_Click(object sender, EventArgs e)
 		{
+			// With no row focused, as in an empty list, there is no site to edit.
+			if (ctlFTPList.FocusedItem == null)
+				return;
 			FTPConfiguration config = (FTPConfiguration)ctlFTPList.FocusedItem.Tag;
 			FTPEditor editor = new FTPEditor();
 			editor.Config = config;

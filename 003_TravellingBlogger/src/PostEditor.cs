@@ -223,7 +223,9 @@ namespace TravellingBlogger
           }
           _engine.SavePostToFile(_post, _path);
           // Save and close are reached only after validation and a successful write. Any failure
-          // cancels the close, so no edits are lost.
+          // cancels the close, so no edits are lost. The flag keeps Close from validating and
+          // saving a second time.
+          _ignoreSave = true;
           Close();
         }
         catch (Exception ex)

@@ -737,6 +737,14 @@ namespace TravellingBlogger.Controls
 
 		private void ctlFileMenu_Popup(object sender, EventArgs e)
 		{
+			// With no row focused, as in an empty folder, there is no file to act on.
+			if (ctlFileList.FocusedItem == null)
+			{
+				mnuDelete.Enabled = false;
+				mnuDownload.Enabled = false;
+				mnuRename.Enabled = false;
+				return;
+			}
 			FileDetails details = (FileDetails)(ctlFileList.FocusedItem.Tag);
 			
 			// The "." and ".." entries cannot be deleted, renamed or downloaded, and folders

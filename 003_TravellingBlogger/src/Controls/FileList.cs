@@ -336,6 +336,7 @@ namespace TravellingBlogger.Controls
                 try {
                 	System.IO.File.Delete(p.FileName);
                 	ctlFileList.Items.Remove(ctlFileList.FocusedItem);
+                	_files.RemoveAt(_files.IndexOfValue(p));
                 } catch (Exception ex) {
                     ShowError("Could not delete post: " + Utilities.FormatMessage(ex));
                 }
@@ -375,6 +376,11 @@ namespace TravellingBlogger.Controls
 		/// </summary>
 		void mnuPosts_Popup(object sender, EventArgs e)
 		{
+			// With no row focused, as in an empty list, every item is disabled.
+			foreach (MenuItem item in mnuPosts.MenuItems)
+				item.Enabled = (ctlFileList.FocusedItem != null);
+			if (ctlFileList.FocusedItem == null)
+				return;
 			Post current = (Post)ctlFileList.FocusedItem.Tag;
 			mnuDelete.Text = (current.EditStatus == Post.EditStatusCodes.Deleted) ? "Undelete" : "Delete";
 			mnuDelete.Enabled = !current.IsNew;
@@ -392,10 +398,11 @@ namespace TravellingBlogger.Controls
 					MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question,
                 	MessageBoxDefaultButton.Button1) == DialogResult.Yes) {
                 try {
-                	// Overwrites the working file with the ".orig" copy; the Post object in Tag is
-                	// not reloaded.
+                	// Overwrites the working file with the ".orig" copy, then reloads the list so
+                	// the Post in Tag is the reverted one.
                 	System.IO.File.Copy(p.FileName + ".orig", p.FileName, true);
                 	ctlFileList.FocusedItem.ImageIndex = IMAGE_DEFAULT;
+                	RefreshList();
                 } catch (Exception ex) {
                     ShowError("Could not revert post: " + Utilities.FormatMessage(ex));
                 }

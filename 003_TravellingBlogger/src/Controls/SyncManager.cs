@@ -347,17 +347,19 @@ namespace TravellingBlogger.Controls
                 // messages.
                 if (!_engine.Config.SavePassword)
                 {
-                    GetPassword dlg = new GetPassword();
-                    dlg.Username = _engine.Config.UserName;
+                    using (GetPassword dlg = new GetPassword())
+                    {
+                        dlg.Username = _engine.Config.UserName;
 
-                    if (dlg.ShowDialog() == DialogResult.OK)
-                    {
-                        _engine.Config.Password = dlg.Password;
-                    }
-                    else
-                    {
-                        this.AddMessage(MessageType.Information, "Cancelled");
-                        return;
+                        if (dlg.ShowDialog() == DialogResult.OK)
+                        {
+                            _engine.Config.Password = dlg.Password;
+                        }
+                        else
+                        {
+                            this.AddMessage(MessageType.Information, "Cancelled");
+                            return;
+                        }
                     }
                 }
 
