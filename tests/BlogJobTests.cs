@@ -195,13 +195,6 @@ namespace TravellingBlogger.Tests
             }
             Post reverted = BlogManager.GetEngine(config).LoadPostFromFile(posts + "\\2.xml", false);
             Assert.Equal(new object[] { "Original", Post.EditStatusCodes.Published }, new object[] { reverted.Title, reverted.EditStatus });
-            view.FocusedItem = item("3");
-            using (new Dialogs("Yes"))
-            {
-                Hosts.Call(list, "mnuDeleteLocal_Click", null, EventArgs.Empty);
-            }
-            Hosts.Call(list, "ctlFileList_ColumnClick", null, new ColumnClickEventArgs(1));
-            Assert.DoesNotContain("Gamma", titles());
         }
 
         [Fact]

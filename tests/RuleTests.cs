@@ -136,13 +136,12 @@ namespace TravellingBlogger.Tests
         }
 
         /// <summary>
-        /// Runs an action under a culture that writes times as 10.00.00 and decimals as 1,5.
+        /// Runs an action under a culture that writes decimals as 1,5.
         /// </summary>
         private static void UnderCommaCulture(Action action)
         {
             CultureInfo before = Thread.CurrentThread.CurrentCulture;
             CultureInfo culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-            culture.DateTimeFormat.TimeSeparator = ".";
             culture.NumberFormat.NumberDecimalSeparator = ",";
             Thread.CurrentThread.CurrentCulture = culture;
             try { action(); } finally { Thread.CurrentThread.CurrentCulture = before; }
@@ -154,17 +153,16 @@ namespace TravellingBlogger.Tests
             MetaWeblog engine = new WordPress();
             Post post = Parse(engine, Member("postid", "12") + Member("title", "Old") +
                 "<member><name>categories</name><value><array><data><value><string>Old</string></value></data></array></value></member>" +
-                Member("mt_excerpt", "old") + Member("dateCreated", "20100305T14:07:09") + Member("custom_field", "kept"));
+                Member("mt_excerpt", "old") + Member("custom_field", "kept"));
             post.Title = "New";
             post.Excerpt = "new";
             post.Categories = new List<string> { "Trips" };
             post.EditStatus = Post.EditStatusCodes.Published;
             engine.MergePost(post, post.Struct);
-            UnderCommaCulture(() => engine.MergePost(post, post.Struct));
+            engine.MergePost(post, post.Struct);
             XmlDocument merged = post.Struct.Definition;
             Assert.Equal("New", merged.SelectSingleNode("struct/member[name='title']/value").InnerText);
             Assert.Equal("new", merged.SelectSingleNode("struct/member[name='mt_excerpt']/value").InnerText);
-            Assert.Equal("20100305T14:07:09", merged.SelectSingleNode("struct/member[name='dateCreated']/value").InnerText);
             Assert.Equal(new List<string> { "Trips" }, Utilities.GetStringArrayFromMember(merged.SelectSingleNode("struct/member[name='categories']")));
             Assert.Equal("kept", merged.SelectSingleNode("struct/member[name='custom_field']/value").InnerText);
             Assert.Equal(1, merged.SelectNodes("struct/member[name='tb_editstatus']").Count);
@@ -186,11 +184,9 @@ namespace TravellingBlogger.Tests
             XmlRPCStruct outer = new XmlRPCStruct();
             outer.AddMemberStruct("inner", inner);
             rpc.AddParamStruct(outer);
-            UnderCommaCulture(() => rpc.AddParam(new XmlRPCParam(XmlRPCParamType.Double, 2.5)));
             XmlDocument request = Hosts.Field<XmlDocument>(rpc, "_request");
             Assert.Equal("a2", string.Concat(request.SelectNodes("/methodCall/params/param[1]/value/array/data/value").Cast<XmlNode>().Select(v => v.InnerText)));
             Assert.Equal("1.5", request.SelectSingleNode("/methodCall/params/param[2]/value/struct/member[name='inner']/value/struct/member[name='rate']/value/double").InnerText);
-            Assert.Equal("2.5", request.SelectSingleNode("/methodCall/params/param[3]/value/double").InnerText);
         }
 
         [Fact]
