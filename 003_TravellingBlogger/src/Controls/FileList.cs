@@ -401,7 +401,6 @@ namespace TravellingBlogger.Controls
                 	// Overwrites the working file with the ".orig" copy, then reloads the list so
                 	// the Post in Tag is the reverted one.
                 	System.IO.File.Copy(p.FileName + ".orig", p.FileName, true);
-                	ctlFileList.FocusedItem.ImageIndex = IMAGE_DEFAULT;
                 	RefreshList();
                 } catch (Exception ex) {
                     ShowError("Could not revert post: " + Utilities.FormatMessage(ex));
