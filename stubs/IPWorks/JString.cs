@@ -1,5 +1,5 @@
 // Stand-in for the IPWorks runtime's string type (IPWorks is not served by any registry): it only
-// carries a .NET string, for the fragments in 001_nsoftwarecore and 002_nsoftware.
+// carries a .NET string, for the fragments in nsoftware/.
 namespace nsoftware.core.j2cs
 {
     public class JString
