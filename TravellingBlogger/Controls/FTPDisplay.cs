@@ -8,6 +8,9 @@ using TravellingBlogger.API;
 
 namespace TravellingBlogger.Controls
 {
+	/// <summary>
+	/// Carries a text message from an FTP operation to whatever displays it.
+	/// </summary>
 	public delegate void FtpInfoMessage(object sender, string message);
 
 	public class FTPDisplay : System.Windows.Forms.UserControl
