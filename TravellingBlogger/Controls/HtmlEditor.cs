@@ -203,20 +203,20 @@ namespace TravellingBlogger.Controls
 		{
 			if (lstTags.SelectedIndex > 0)
 			{
-				string net = lstTags.Text.ToLower();
+				string tag = lstTags.Text.ToLower();
 				// This is an actual tag
 				// First, see if it's got a closing counterpart
 				string before, after;
 				// Items ending in a space get a closing tag, so "B " becomes "<b>" and "</b>".
 				// Other items are self-closing, so "HR" becomes "<hr/>".
-				if (net.EndsWith(" "))
+				if (tag.EndsWith(" "))
 				{
-					after = "</" + net.Trim() + ">";
-					before = "<" + net.Trim() + ">";
+					after = "</" + tag.Trim() + ">";
+					before = "<" + tag.Trim() + ">";
 				}
 				else
 				{
-					before = "<" + net.Trim() + "/>";
+					before = "<" + tag.Trim() + "/>";
 					after = string.Empty;
 				}
 

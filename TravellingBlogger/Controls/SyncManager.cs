@@ -194,21 +194,21 @@ namespace TravellingBlogger.Controls
         {
             // The local file is removed only when this ends up false. Items that are not publish,
             // draft or delete leave it true and are never touched.
-            bool deleteLocal;
+            bool keepLocal;
 
             foreach (Post post in posts)
             {
                 // Starts as the local id. A create replaces it with the id the server returns,
                 // which the refresh and the error message then use.
                 string id = post.PostId;
-                deleteLocal = true;
+                keepLocal = true;
 
                 try
                 {
                     if (post.EditStatus == Post.EditStatusCodes.Published || post.EditStatus == Post.EditStatusCodes.Draft)
                     {
                         bool uploadedMedia = true;
-                        deleteLocal = false;
+                        keepLocal = false;
 
                         if (!string.IsNullOrEmpty(post.MediaFiles))
                         {
@@ -255,12 +255,12 @@ namespace TravellingBlogger.Controls
                             _retainFilePaths.Add(post.FileName.Trim().ToLower());
                             // The file is kept and listed so the full download does not overwrite
                             // it.
-                            deleteLocal = true;
+                            keepLocal = true;
                         }
                     }
                     else if (post.EditStatus == Post.EditStatusCodes.Deleted)
                     {
-                        deleteLocal = false;
+                        keepLocal = false;
 
                         if (post.IsPage)
                         {
@@ -276,7 +276,7 @@ namespace TravellingBlogger.Controls
 
                     // Reached only after the remote call succeeded. The local file and its .orig
                     // rollback copy are then discarded.
-                    if (!deleteLocal)
+                    if (!keepLocal)
                     {
                         // Force delete
                         File.Delete(post.FileName);

@@ -445,9 +445,9 @@ namespace TravellingBlogger.API.BlogEngines
             List<XmlRPCParam> cats = null;
             // These flags record whether the tb_ members were already in the struct, so the code
             // after the loop adds each missing one once, with no duplicates.
-            Boolean milled = false;
-            Boolean mediaed = false;
-            Boolean isnewed = false;
+            Boolean hasEditStatus = false;
+            Boolean hasMediaFiles = false;
+            Boolean hasIsNew = false;
 
             cats = new List<XmlRPCParam>();
             foreach (string s1 in p.Categories)
@@ -463,9 +463,9 @@ namespace TravellingBlogger.API.BlogEngines
 
                 switch (elementName)
                 {
-                    case "tb_isnew": Utilities.SetMemberStringValue(n, p.IsNew ? "1" : "0"); isnewed = true; break;
-                    case "tb_editstatus": Utilities.SetMemberStringValue(n, p.EditStatus.ToString()); milled = true; break;
-                    case "tb_mediafiles": Utilities.SetMemberStringValue(n, p.MediaFiles); mediaed = true; break;
+                    case "tb_isnew": Utilities.SetMemberStringValue(n, p.IsNew ? "1" : "0"); hasIsNew = true; break;
+                    case "tb_editstatus": Utilities.SetMemberStringValue(n, p.EditStatus.ToString()); hasEditStatus = true; break;
+                    case "tb_mediafiles": Utilities.SetMemberStringValue(n, p.MediaFiles); hasMediaFiles = true; break;
                     case "categories":
                         // The categories array is built in the scratch struct ns, then its value
                         // is imported into s's document, because a node from another document
@@ -490,9 +490,9 @@ namespace TravellingBlogger.API.BlogEngines
 
             // Missing tb_ members are appended to s, so a struct that was fetched from the server
             // gains them after its first merge.
-            if (!isnewed) s.AddMember("tb_isnew", new XmlRPCParam(XmlRPCParamType.Boolean, p.IsNew));
-            if (!mediaed) s.AddMember("tb_mediafiles", new XmlRPCParam(XmlRPCParamType.String, p.MediaFiles));
-            if (!milled) s.AddMember("tb_editstatus", new XmlRPCParam(XmlRPCParamType.String, p.EditStatus.ToString()));
+            if (!hasIsNew) s.AddMember("tb_isnew", new XmlRPCParam(XmlRPCParamType.Boolean, p.IsNew));
+            if (!hasMediaFiles) s.AddMember("tb_mediafiles", new XmlRPCParam(XmlRPCParamType.String, p.MediaFiles));
+            if (!hasEditStatus) s.AddMember("tb_editstatus", new XmlRPCParam(XmlRPCParamType.String, p.EditStatus.ToString()));
 
             return s;
         }

@@ -22,20 +22,20 @@ namespace TravellingBlogger.API.BlogEngines
         XmlRPCStruct SerializeCategoryToStruct(Category c)
         {
             XmlRPCStruct tempstruct = new XmlRPCStruct();
-            int l;
+            int parentId;
 
             try
             {
-                l = int.Parse(c.ParentId);
+                parentId = int.Parse(c.ParentId);
             }
             catch
             {
-                l = 0;
+                parentId = 0;
             }
 
             tempstruct.AddMember("name", new XmlRPCParam(XmlRPCParamType.String, c.Name));
             tempstruct.AddMember("slug", new XmlRPCParam(XmlRPCParamType.String, c.Slug));
-            tempstruct.AddMember("parent_id", new XmlRPCParam(XmlRPCParamType.Integer, l));
+            tempstruct.AddMember("parent_id", new XmlRPCParam(XmlRPCParamType.Integer, parentId));
             tempstruct.AddMember("description", new XmlRPCParam(XmlRPCParamType.String, c.Description));
 
             return tempstruct;
