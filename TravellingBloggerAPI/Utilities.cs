@@ -27,8 +27,7 @@ namespace TravellingBlogger.API
             {
                 byte[] encData_byte = new byte[data.Length];
                 encData_byte = System.Text.Encoding.UTF8.GetBytes(data);
-                string encodedData = Convert.ToBase64String(encData_byte);
-                return encodedData;
+                return Convert.ToBase64String(encData_byte);
             }
             catch (Exception ex)
             {
@@ -79,8 +78,7 @@ namespace TravellingBlogger.API
                 int charCount = utf8Decode.GetCharCount(todecode_byte, 0, todecode_byte.Length);
                 char[] decoded_char = new char[charCount];
                 utf8Decode.GetChars(todecode_byte, 0, todecode_byte.Length, decoded_char, 0);
-                string result = new String(decoded_char);                
-                return result;
+                return new String(decoded_char);
             }
             catch (Exception ex)
             {
@@ -226,13 +224,11 @@ namespace TravellingBlogger.API
             }
             else if (ex is nsoftware.IPWorks.IPWorksException)
             {
-                nsoftware.IPWorks.IPWorksException i = ex as nsoftware.IPWorks.IPWorksException;
-                return i.Message;
+                return ex.Message;
             }
             else if (ex is TBException)
             {
-                TBException t = ex as TBException;
-                return t.Message;
+                return ex.Message;
             }
             else // Something else
             {

@@ -177,7 +177,7 @@ namespace TravellingBlogger.API
 					ConnectionManager.Instance.Connect(url);
 
 					http.ContentType = "text/xml";
-					http.PostData = _request.OuterXml.ToString();
+					http.PostData = _request.OuterXml;
 					http.Timeout = timeout;
 					http.FollowRedirects = HttpFollowRedirects.frAlways;
 					// Zero passed to MaxTransferredData lifts the cap on response size, so large

@@ -43,7 +43,7 @@ namespace TravellingBlogger.API
                     break;
                 case XmlRPCParamType.Boolean:
                     // XML-RPC booleans are "1" or "0". Value must be a bool or the cast throws.
-                    Utilities.AddNode(_definition, value, "boolean", (bool)def.Value == true ? "1" : "0");
+                    Utilities.AddNode(_definition, value, "boolean", (bool)def.Value ? "1" : "0");
                     break;
                 case XmlRPCParamType.DateTime:
                     Utilities.AddNode(_definition, value, "dateTime.iso8601", Utilities.ToISODate((DateTime)def.Value));

@@ -232,7 +232,6 @@ namespace TravellingBlogger.Controls
 		{
 			if (lstImages.SelectedIndex > 0)
 			{
-				MediaInfo info = (MediaInfo)lstImages.SelectedItem;
 				// The placeholder uses the zero-based media index, so the first picture, at list
 				// index 1, becomes {img:0}.
 				string before = "<img src='{img:" + (lstImages.SelectedIndex - 1).ToString() + "}' alt=''/>";

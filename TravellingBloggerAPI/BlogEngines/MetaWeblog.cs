@@ -119,8 +119,6 @@ namespace TravellingBlogger.API.BlogEngines
 
         public virtual Post GetPost(string postId)
         {
-            List<Post> posts = new List<Post>();
-
             XmlRPC call = new XmlRPC("metaWeblog.getPost");
             call.AddParam(new XmlRPCParam(XmlRPCParamType.String, postId));
             call.AddParam(new XmlRPCParam(XmlRPCParamType.String, _config.UserName));
@@ -264,9 +262,7 @@ namespace TravellingBlogger.API.BlogEngines
                 // "struct/member" beneath it.
                 XmlNode response = call.LastResponse.SelectSingleNode("/methodResponse/params/param/value");
 
-                NewMediaInfo I = DeserializeNMIFromStruct(response);
-
-                return I;
+                return DeserializeNMIFromStruct(response);
             }
             else
                 throw call.LastException;

@@ -104,8 +104,6 @@ namespace TravellingBlogger.API.BlogEngines
 
         public override Post GetPage(string pageId)
         {
-            List<Post> posts = new List<Post>();
-
             XmlRPC call = new XmlRPC("wp.getPage");
             call.AddParam(new XmlRPCParam(XmlRPCParamType.String, _config.BlogID));
             call.AddParam(new XmlRPCParam(XmlRPCParamType.String, pageId));
