@@ -308,14 +308,12 @@ namespace TravellingBlogger.Controls
                 if (p.EditStatus == Post.EditStatusCodes.Deleted)
                 {
                 	p.EditStatus = Post.EditStatusCodes.Draft;
-                    // The literal indices here equal IMAGE_EDIT and IMAGE_DELETED and must stay in
-                    // step with those constants.
-                    ctlFileList.FocusedItem.ImageIndex = 2;
+                    ctlFileList.FocusedItem.ImageIndex = IMAGE_EDIT;
                 }
                 else
                 {
                     p.EditStatus = Post.EditStatusCodes.Deleted;
-                    ctlFileList.FocusedItem.ImageIndex = 1;
+                    ctlFileList.FocusedItem.ImageIndex = IMAGE_DELETED;
                 }
                 
                 // The status change is written to the post's own file; if saving fails the
@@ -355,12 +353,12 @@ namespace TravellingBlogger.Controls
                 if (p.EditStatus == Post.EditStatusCodes.Published)
                 {
                 	p.EditStatus = Post.EditStatusCodes.Draft;
-                    ctlFileList.FocusedItem.ImageIndex = 2;
+                    ctlFileList.FocusedItem.ImageIndex = IMAGE_EDIT;
                 }
                 else
                 {
                     p.EditStatus = Post.EditStatusCodes.Published;
-                    ctlFileList.FocusedItem.ImageIndex = 3;
+                    ctlFileList.FocusedItem.ImageIndex = IMAGE_PUB;
                 }
                 
                 try {
