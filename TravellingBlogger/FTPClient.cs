@@ -35,7 +35,7 @@ namespace TravellingBlogger
 
 		#endregion
 
-		#region Handlers 2
+		#region Menu handlers
 
 		private void mnuUploadAll_Click(object sender, System.EventArgs e)
 		{

@@ -157,7 +157,7 @@ namespace TravellingBlogger
 
 		#endregion
 
-		#region Handlers 2
+		#region Handlers
 
 		/// <summary>
 		/// Saved values to configuration object
